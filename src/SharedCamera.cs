@@ -1,0 +1,147 @@
+using System;
+using Sce.PlayStation.Core;
+
+namespace LorvaRia {
+    public class StrafeLimits {
+        public StrafeLimits() {}
+        public float XMax, ZMax, XMin, ZMin;
+    }
+    /// <summary>
+    /// View, Projection and the frustum are rebuilt on every change; CameraUpdated stays set until
+    /// EndFrame clears it.
+    /// </summary>
+    public sealed class Camera {
+        public Vector3 Position, Target;
+        public Matrix4 View, Projection, ViewProjection;
+        public Vector2 ViewportBounds;
+        public StrafeLimits Limits = null;
+        public bool CameraUpdated;
+        public Frustum CameraFrustum;
+        public Camera(Vector3 Position, Vector3 Target, Vector2 ViewportBounds) {
+            this.ViewportBounds = ViewportBounds;
+            // The frustum far distance is 32000, while Projection uses 1000000, so culling stops
+            // well before the depth range ends.
+            CameraFrustum = new Frustum(0.3926991f, ViewportBounds.X / ViewportBounds.Y, 1f, 32000f, Position, Target);
+            Change(ref Position, ref Target);
+            CameraUpdated = true;
+        }
+        public void Change(ref Vector3 Position, ref Vector3 Target) {
+            this.Position = Position;
+            this.Target = Target;
+            UpdateMatrix();
+        }
+        public void Translate(ref Vector3 Displacement) {
+            Vector3.Add(ref Displacement, ref Position, out Position);
+            Vector3.Add(ref Displacement, ref Target, out Target);
+            UpdateMatrix();
+        }
+        /// <summary>
+        /// delta is scaled by the distance to the target, so a strafe moves the same share of the
+        /// view at any zoom level.
+        /// </summary>
+        public void Strafe(ref Vector2 delta) {
+            Vector3 direction = Target - Position;
+            float dir_len = direction.Length();
+            direction = direction.Normalize();
+            // This flattens the direction onto the XZ plane with Z negated, and the X-axis move
+            // follows this vector.
+            Vector3 normalized = new Vector3(direction.X, 0f, -direction.Z);
+            Vector3 normalized2;
+            Vector3.Cross(ref direction, ref normalized, out normalized2);
+            Position.X += (normalized.X * delta.X * dir_len);
+            Position.Z += (normalized.Z * delta.X * dir_len);
+            Target.X += (normalized.X * delta.X * dir_len);
+            Target.Z += (normalized.Z * delta.X * dir_len);
+            Position.X += (normalized2.X * delta.Y * dir_len);
+            Position.Z += (normalized2.Z * delta.Y * dir_len);
+            Target.X += (normalized2.X * delta.Y * dir_len);
+            Target.Z += (normalized2.Z * delta.Y * dir_len);
+            // After moving, the target is clamped into the limits, and the position moves by the
+            // same offset to keep the view direction.
+            if (Limits != null) {
+                float negXoffset = Target.X < Limits.XMin ? Limits.XMin - Target.X : Target.X > Limits.XMax ? Limits.XMax - Target.X : 0f;
+                float zOffset = Target.Z < Limits.ZMin ? Limits.ZMin - Target.Z : Target.Z > Limits.ZMax ? Limits.ZMax - Target.Z : 0f;
+                Target.X += negXoffset;
+                Position.X += negXoffset;
+                Target.Z += zOffset;
+                Position.Z += zOffset;
+            }
+            UpdateMatrix();
+        }
+        /// <summary>
+        /// Amount is a fraction of the current distance: 0.5 moves halfway toward the target.
+        /// Zooming in stops 2 units from the target.
+        /// </summary>
+        public void Zoom(float Amount) {
+            Vector3 direction = Target - Position;
+            float dir_len = direction.Length();
+            direction = direction.Normalize();
+            Vector3 new_amount = direction * Amount * dir_len;
+            if (dir_len - new_amount.Length() < 2f && Amount > 0f) Position = Target - (direction * 2f);
+            else Position += (direction * Amount * dir_len);
+            UpdateMatrix();
+        }
+        public Vector3 Front { get { return Target - Position; } }
+        public Vector3 Right { get { return Vector3.Cross(Front, Vector3.UnitY); } }
+        public Vector3 Up { get { return Vector3.Cross(Right, Front); } }
+        private void UpdateMatrix() {
+            View = Matrix4.LookAt(Position, Target, Vector3.UnitY);
+            Projection = Matrix4.Perspective(0.3926991f, ViewportBounds.X / ViewportBounds.Y, 1f, 1000000f);
+            ViewProjection = Projection * View;
+            CameraFrustum.LookAt(ref Position, ref Target);
+            CameraUpdated = true;
+        }
+        public void EndFrame() {
+            CameraUpdated = false;
+        }
+		/// <summary>
+		/// Screen pixels map to -1..1 on each axis, with Y flipped. The ray starts on the near
+		/// plane and points away from the camera position.
+		/// </summary>
+		public void ComputePickingRay(float X, float Y, out Ray Ray) {
+            X = (2.0f * X) / ViewportBounds.X - 1.0f;
+            Y = 1.0f - (2.0f * Y) / ViewportBounds.Y;
+			Vector3 vec = new Vector3();
+			Vector3 vec2 = new Vector3();
+			Vector3 vec3 = new Vector3();
+			Vector3 vec4 = new Vector3();
+			Vector3 vec5 = new Vector3();
+			vec = this.Target - this.Position;
+            vec = vec.Normalize();
+            vec5 = Vector3.Cross(vec, Vector3.UnitY);
+            vec5 = vec5.Normalize();
+            vec4 = Vector3.Cross(vec5, vec);
+            vec4 = vec4.Normalize();
+            // The near plane's half height is tan(fov/2)*near; with fov 0.3927 and near 1 that is
+            // about 0.199.
+            float hNear = (float)Math.Tan(CameraFrustum.fov / 2f) * CameraFrustum.nearDist;
+            float wNear = hNear * CameraFrustum.ratio;
+			vec4 = vec4 * hNear;
+			vec5 = vec5 * wNear;
+			vec3 = (((this.Position + (vec * CameraFrustum.nearDist)) + (vec5 * X)) + (vec4 * Y));
+            vec2 = vec3 - this.Position;
+            Ray = new Ray(ref vec3, ref vec2, false);
+            return;
+		}
+        /// <summary>
+        /// The returned Z is the clip-space W, which is the view depth, not a normalized depth.
+        /// </summary>
+        public Vector3 WorldToScreen(ref Vector3 Position) {
+            Vector4 vector = new Vector4(Position, 1f);
+            Vector4 newPosition;
+            ViewProjection.Transform(ref vector, out newPosition);
+            newPosition.X = ((newPosition.X * 0.5f / newPosition.W) + 0.5f) * ViewportBounds.X;
+            newPosition.Y = (1f - ((newPosition.Y * 0.5f / newPosition.W) + 0.5f)) * ViewportBounds.Y;
+            newPosition.Z = newPosition.W;
+            return newPosition.Xyz;
+        }
+        /// <summary>
+        /// Position.Z is the distance along the picking ray from its start on the near plane.
+        /// </summary>
+        public Vector3 ScreenToWorld (ref Vector3 Position) {
+            Ray toScreen;
+            ComputePickingRay(Position.X, Position.Y, out toScreen);
+            return (toScreen.Normal * Position.Z) + toScreen.Point;
+        }
+    }
+}
