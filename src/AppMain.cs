@@ -20,7 +20,7 @@ namespace LorvaRia
 			// Runs until the platform ends the process; each pass polls system events, then
 			// updates, then renders.
 			while( true ) {
-                Environment.SystemEvents.CheckEvents();
+                Sce.PlayStation.Core.Environment.SystemEvents.CheckEvents();
                 Update();
                 Render();
             }
