@@ -57,7 +57,7 @@ namespace LorvaRia
         }
 
 		public static void Update () {
-            // BGPlayer is fed the stopwatch time in seconds here and the raw millisecond count
+            // BGPlayer is fed the stopwatch time in seconds here and the frame's time in seconds
             // again after rendering.
             InputController.Update(false, true);
             BGPlayer.Update(timeWatch.ElapsedMilliseconds / 1000.0f);
@@ -94,7 +94,7 @@ namespace LorvaRia
                 bloom.End(graphics);
             graphics.SwapBuffers ();
             camera.EndFrame();
-            BGPlayer.Update(elapsed);
+            BGPlayer.Update(elapsed / 1000.0f);
 
             // Shared caches are cleared before the next map is built, so it loads fresh meshes,
             // textures, sprites and particles.

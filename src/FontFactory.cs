@@ -21,7 +21,7 @@ namespace LorvaRia {
                 List<CharInfo> ff = (List<CharInfo>)xml.Deserialize(lstream);
                 Dictionary<char, CharFont> dc = new Dictionary<char, CharFont>();
                 foreach (var item in ff) {
-                    CharFont cf = new CharFont{ UV=new Vector4(item.X1,item.X2,item.Y1,item.Y2), Height=item.Width, Width=item.Height};
+                    CharFont cf = new CharFont{ UV=new Vector4(item.X1,item.X2,item.Y1,item.Y2), Height=item.Height, Width=item.Width};
                     // An empty Character maps to space. A repeated character makes Add throw, so
                     // no part of that font is cached.
                     dc.Add(item.Character==""?' ':item.Character[0],cf);

@@ -114,6 +114,9 @@ namespace LorvaRia
 			colors = new Vector4[maxParticles];
 
 			pointsBuffer = new VertexBuffer(maxParticles, new VertexFormat[]{ VertexFormat.Float3, VertexFormat.Float4, VertexFormat.Float  });
+
+			// Joins the list that Clear disposes
+			parts.Add(this);
 		}
 
 		public void Render(Camera Camera, float Time, GraphicsContext Context)

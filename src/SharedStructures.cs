@@ -15,7 +15,7 @@ namespace LorvaRia {
             float c = Vector3.Dot(ref q, ref Ray.Normal);
             if (c < 0f) return false;
             float d = Vector3.Dot(q, q) - c * c;
-            return (d <= Radius * 2f);
+            return (d <= CurrentRadius * CurrentRadius);
         }
         public float IntersectDistance(ref Ray Ray) {
             Vector3 q;
@@ -23,7 +23,7 @@ namespace LorvaRia {
             float c = Vector3.Dot(ref q, ref Ray.Normal);
             if (c < 0f) return -1f;
             float d = Vector3.Dot(q, q) - c * c;
-            if (d > Radius * 2f) return -1f;
+            if (d > CurrentRadius * CurrentRadius) return -1f;
             // The distance returned is to the sphere center, not to the surface.
             return (Center - Ray.Point).Length();
         }
@@ -100,7 +100,7 @@ namespace LorvaRia {
         }
         public Vector3 Project(ref Vector3 Point) {
             Vector3 r;
-            Vector3 normalDistance = Normal * Distance;
+            Vector3 normalDistance = Normal * DistanceToPoint(ref Point);
             Vector3.Subtract(ref Point, ref normalDistance, out r);
             return r;
         }

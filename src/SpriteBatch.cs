@@ -185,9 +185,8 @@ namespace LorvaRia
 
 					this.currentSprite++;
 
-					// The flush clears the texture, so later glyphs of this string are drawn after
-					// it is reassigned only by the next DrawSprite call.
-					if (this.currentSprite >= this.maxSprites) this.DrawBatch(Context);
+					// The flush clears the texture, so it is set again for the rest of this string.
+					if (this.currentSprite >= this.maxSprites) { this.DrawBatch(Context); this.currentTexture.Value = SpriteADibujar.texture; }
 				}
 			}
 			else
@@ -337,7 +336,7 @@ namespace LorvaRia
 
 					this.currentSprite++;
 
-					if (this.currentSprite >= this.maxSprites) this.DrawBatch(Context);
+					if (this.currentSprite >= this.maxSprites) { this.DrawBatch(Context); this.currentTexture.Value = SpriteADibujar.texture; }
 				}
 			}
 			else

@@ -114,9 +114,9 @@ namespace LorvaRia
 			{
 				var font = new CharFont() 
 				{ 
-					UV = new Vector4(s.Value.Uv[0].X, s.Value.Uv[1].X, s.Value.Uv[0].Y, s.Value.Uv[2].X),
+					UV = new Vector4(s.Value.Uv[0].X, s.Value.Uv[1].X, s.Value.Uv[0].Y, s.Value.Uv[2].Y),
 					Height = (int)s.Value.Height,
-					Width = (int)s.Value.Height
+					Width = (int)s.Value.Width
 				};
 
 				// Only the first character of each tile name is used as the key; an empty name
