@@ -31,8 +31,9 @@ namespace LorvaRia
 			// starts at zero, so nothing is drawn until it is set.
 			if( ShadowOpacity.Value <= 0 ) return;
 			
-			// Update matrix
-			if( Transform.UpdateWorld() || Shadow.Update() || CurrentCamera.CameraUpdated )
+			// Update matrix (every check runs, so the shadow matrix is rebuilt even when the
+			// transform changed too)
+			if( Transform.UpdateWorld() | Shadow.Update() | CurrentCamera.CameraUpdated )
 			{
 				// Projects the world-space model onto the shadow plane first, then the camera
 				// matrix is applied on top.

@@ -46,8 +46,13 @@ namespace LorvaRia.Tests
 		/// <summary>Plays the given frames, one input line each.</summary>
 		public static void Play(params string[] Lines)
 		{
-			Console.SetIn(new StringReader(string.Join("\n", Lines) + "\n"));
-			for (int i = 0; i < Lines.Length; i++)
+			Play(new StringReader(string.Join("\n", Lines) + "\n"), Lines.Length);
+		}
+
+		public static void Play(TextReader Input, int Frames)
+		{
+			Console.SetIn(Input);
+			for (int i = 0; i < Frames; i++)
 			{
 				Sce.PlayStation.Core.Environment.SystemEvents.CheckEvents();
 				AppMain.Update();
@@ -134,6 +139,29 @@ namespace LorvaRia.Tests
 		public static T Field<T>(object Owner, string Name)
 		{
 			return (T)Owner.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Owner);
+		}
+
+		/// <summary>The value last uploaded to the named uniform of the context's program.</summary>
+		public static object Uploaded(GraphicsContext Context, string Uniform)
+		{
+			var program = Context.GetShaderProgram();
+			for (int i = 0; i < program.UniformCount; i++)
+				if (program.GetUniformName(i) == Uniform)
+					return program.UniformValues[i];
+			throw new KeyNotFoundException(Uniform);
+		}
+
+		/// <summary>Ends the frame and gives the frame buffer of each of its draw calls.</summary>
+		public static List<FrameBuffer> Draws(GraphicsContext Context)
+		{
+			Context.SwapBuffers();
+			return Context.LastFrame;
+		}
+
+		public static void Near(Matrix4 Expected, Matrix4 Actual)
+		{
+			foreach (var p in new Vector3[] { Vector3.Zero, Vector3.UnitX, Vector3.UnitY, Vector3.UnitZ })
+				Near(Expected.Transform(new Vector4(p, 1)).Xyz, Actual.Transform(new Vector4(p, 1)).Xyz, 1e-2f);
 		}
 
 		public static void Near(Vector3 Expected, Vector3 Actual, float Tolerance = 1e-3f)

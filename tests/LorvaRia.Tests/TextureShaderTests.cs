@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Linq;
+using LorvaRia;
+using Sce.PlayStation.Core;
+using Sce.PlayStation.Core.Graphics;
+using Xunit;
+
+namespace LorvaRia.Tests
+{
+	/// <summary>E4 textures and E5 shaders.</summary>
+	public class TextureShaderTests
+	{
+		const string Touch = "/Application/Content/Textures/touch.png";
+		const string Shaders = "/Application/Content/Shaders/";
+
+		static string Gst(string Name, string Header, int Width, int Height)
+		{
+			string file = Device.Temp(Name);
+			using (var f = File.Create(file))
+			{
+				var w = new BinaryWriter(f);
+				w.Write(Header);
+				w.Write(Width);
+				w.Write(Height);
+				w.Flush();
+				var pixels = Enumerable.Repeat((byte)200, Width * Height * 4).ToArray();
+				if (Header == "GST10CMP")
+					using (var z = new Ionic.Zlib.DeflateStream(f, Ionic.Zlib.CompressionMode.Compress))
+						z.Write(pixels, 0, pixels.Length);
+				else
+					f.Write(pixels, 0, pixels.Length);
+			}
+			return file;
+		}
+
+		[Fact]
+		public void FactoryCachesPngByFileWithItsSizeAndFilter()
+		{
+			TextureFactory.DeleteTexture(Touch);
+			var t = TextureFactory.GetTexture(Touch, false, false, true);
+			Assert.Same(t, TextureFactory.GetTexture(Touch));
+			Assert.Equal(128, t.texWidth);
+			Assert.Equal(128, t.texHeight);
+			Assert.Equal(Touch, t.TextureFile);
+			Assert.Equal(TextureFilterMode.Nearest, t.textureId.MagFilter);
+
+			TextureFactory.DeleteTexture(Touch);
+			Assert.True(t.textureId.IsDisposed);
+			var again = TextureFactory.GetTexture(Touch);
+			Assert.NotSame(t, again);
+			Assert.Equal(TextureFilterMode.Linear, again.textureId.MagFilter);
+			Assert.Throws<FileNotFoundException>(() => TextureFactory.GetTexture("/Application/Content/Textures/none.png"));
+
+			TextureFactory.Clear();
+			Assert.True(again.textureId.IsDisposed);
+		}
+
+		[Fact]
+		public void GstTexturesLoadPlainOrCompressedWithWrapBySize()
+		{
+			var plain = new Texture(Gst("plain.gst", "GST10FLT", 4, 8), false, true, false);
+			Assert.Equal(4, plain.texWidth);
+			Assert.Equal(8, plain.texHeight);
+			Assert.Equal(TextureWrapMode.Repeat, plain.textureId.Wrap);
+			Assert.Equal(new Vector2(1f / 8, 1f / 16), plain.offsetTexel);
+
+			var packed = new Texture(Gst("packed.gst", "GST10CMP", 3, 2), false, false, true);
+			Assert.Equal(3, packed.texWidth);
+			Assert.Equal(TextureWrapMode.ClampToEdge, packed.textureId.Wrap);
+			Assert.Equal(TextureFilterMode.Nearest, packed.textureId.MinFilter);
+
+			// The low resolution set is taken where it exists.
+			string both = Gst("both.gst", "GST10FLT", 8, 8);
+			Gst("both-lo.gst", "GST10CMP", 2, 2);
+			Assert.Equal(2, new Texture(both, false, false, false).texWidth);
+
+			Assert.Throws<InvalidOperationException>(() => new Texture(Gst("bad.gst", "GST99", 1, 1), false, false, false));
+		}
+
+		[Fact]
+		public void SetDataChoosesWrapFromTheTextureSize()
+		{
+			var t = new Texture(Gst("data.gst", "GST10FLT", 3, 4), false, false, false);
+			t.SetData(new byte[16 * 4], 4, 4);
+			Assert.Equal(TextureWrapMode.ClampToEdge, t.textureId.Wrap);
+		}
+
+		[Fact]
+		public void ShadersAreCachedAndListTheirAttributesAndUniforms()
+		{
+			var sprite = ShaderFactory.GetShader(Shaders + "SpriteShader.cgx", Shaders + "SpriteShader.cgx");
+			Assert.Same(sprite, ShaderFactory.GetShader(Shaders + "SpriteShader.cgx", Shaders + "SpriteShader.cgx"));
+			Assert.Equal(new string[] { "position", "uv" }, sprite.attributes.Select(a => a.AttributeName));
+			Assert.Equal(new string[] { "viewProj", "colortexture", "color" }, sprite.uniforms.Select(u => u.UniformName));
+			Assert.Equal(new ShaderUniformType[] { ShaderUniformType.FloatMatrix4, ShaderUniformType.Sampler2D, ShaderUniformType.FloatVector4 },
+				sprite.uniforms.Select(u => u.UniformType));
+
+			var odd = ShaderFactory.GetShader(Shaders + "BasicShader.cgx", Shaders + "PassThruShader.cgx");
+			ShaderFactory.DestroyShader(Shaders + "BasicShader.cgx", Shaders + "PassThruShader.cgx");
+			Assert.True(odd.prog.IsDisposed);
+			Assert.NotSame(odd, ShaderFactory.GetShader(Shaders + "BasicShader.cgx", Shaders + "PassThruShader.cgx"));
+		}
+
+		[Fact]
+		public void ParametersAreTypedByUniformAndUploadedToTheBoundProgram()
+		{
+			var context = Device.Context();
+			var gauss = ShaderFactory.GetShader(Shaders + "GaussianShader.cgx", Shaders + "GaussianShader.cgx");
+			var parameters = new ShaderParameters(gauss);
+			Assert.IsType<TextureShaderParameter>(parameters["colortexture"]);
+			Assert.Equal(5, parameters["offsets"].Cast<Vector2[]>().Value.Length);
+			Assert.Equal(5, parameters["weights"].Cast<float[]>().Value.Length);
+			Assert.Throws<InvalidCastException>(() => parameters["weights"].Cast<float>());
+
+			var lm = new ShaderParameters(ShaderFactory.GetShader(Shaders + "BasicShaderLM.cgx", Shaders + "BasicShaderLM.cgx"));
+			Assert.Equal(0, ((TextureShaderParameter)lm["colortexture"]).TextureIndex);
+			Assert.Equal(1, ((TextureShaderParameter)lm["lightMap"]).TextureIndex);
+
+			gauss.Enable(context);
+			parameters["colortexture"].Cast<Texture>().Value = TextureFactory.GetTexture(Touch);
+			parameters["weights"].Cast<float[]>().Value[2] = 0.5f;
+			parameters.SetParameters(context);
+			Assert.Equal(0.5f, ((float[])Device.Uploaded(context, "weights"))[2]);
+			Assert.Same(gauss.prog, context.GetShaderProgram());
+		}
+	}
+}
