@@ -11,13 +11,13 @@ namespace LorvaRia.Tests
 	public class RuntimeTests
 	{
 		[Fact]
-		public void QueuedActionsRunOnTheThreadThatExecutesThem()
+		public async Task QueuedActionsRunOnTheThreadThatExecutesThem()
 		{
 			var ran = new List<int>();
-			Task.Run(() => {
+			await Task.Run(() => {
 				Invoker.BeginInvoke(() => ran.Add(Thread.CurrentThread.ManagedThreadId));
 				Invoker.BeginInvoke(() => ran.Add(Thread.CurrentThread.ManagedThreadId));
-			}).Wait();
+			});
 			Assert.Empty(ran);
 
 			Invoker.ExecuteInvokes();

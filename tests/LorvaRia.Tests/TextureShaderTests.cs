@@ -1,6 +1,9 @@
 using System;
+using System.Buffers.Binary;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using LorvaRia;
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Graphics;
@@ -13,6 +16,39 @@ namespace LorvaRia.Tests
 	{
 		const string Touch = "/Application/Content/Textures/touch.png";
 		const string Shaders = "/Application/Content/Shaders/";
+
+		static string Png(string Name, int Width, int Height)
+		{
+			var pixels = new MemoryStream();
+			using (var z = new ZLibStream(pixels, CompressionLevel.Fastest, true))
+				z.Write(new byte[(Width * 4 + 1) * Height], 0, (Width * 4 + 1) * Height);
+			var header = new MemoryStream();
+			var w = new BinaryWriter(header);
+			w.Write(BinaryPrimitives.ReverseEndianness(Width));
+			w.Write(BinaryPrimitives.ReverseEndianness(Height));
+			w.Write(new byte[] { 8, 6, 0, 0, 0 });
+
+			string file = Device.Temp(Name);
+			using (var f = new BinaryWriter(File.Create(file)))
+			{
+				f.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 });
+				foreach (var chunk in new Tuple<string, byte[]>[] {
+					Tuple.Create("IHDR", header.ToArray()), Tuple.Create("IDAT", pixels.ToArray()), Tuple.Create("IEND", new byte[0]) })
+				{
+					var body = Encoding.ASCII.GetBytes(chunk.Item1).Concat(chunk.Item2).ToArray();
+					uint crc = 0xffffffff;
+					foreach (byte b in body)
+					{
+						crc ^= b;
+						for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xedb88320 ^ (crc >> 1) : crc >> 1;
+					}
+					f.Write(BinaryPrimitives.ReverseEndianness(chunk.Item2.Length));
+					f.Write(body);
+					f.Write(BinaryPrimitives.ReverseEndianness(~crc));
+				}
+			}
+			return file;
+		}
 
 		static string Gst(string Name, string Header, int Width, int Height)
 		{
@@ -37,17 +73,18 @@ namespace LorvaRia.Tests
 		[Fact]
 		public void FactoryCachesPngByFileWithItsSizeAndFilter()
 		{
-			TextureFactory.DeleteTexture(Touch);
-			var t = TextureFactory.GetTexture(Touch, false, false, true);
-			Assert.Same(t, TextureFactory.GetTexture(Touch));
-			Assert.Equal(128, t.texWidth);
-			Assert.Equal(128, t.texHeight);
-			Assert.Equal(Touch, t.TextureFile);
+			string png = Png("image.png", 24, 40);
+			TextureFactory.DeleteTexture(png);
+			var t = TextureFactory.GetTexture(png, false, false, true);
+			Assert.Same(t, TextureFactory.GetTexture(png));
+			Assert.Equal(24, t.texWidth);
+			Assert.Equal(40, t.texHeight);
+			Assert.Equal(png, t.TextureFile);
 			Assert.Equal(TextureFilterMode.Nearest, t.textureId.MagFilter);
 
-			TextureFactory.DeleteTexture(Touch);
+			TextureFactory.DeleteTexture(png);
 			Assert.True(t.textureId.IsDisposed);
-			var again = TextureFactory.GetTexture(Touch);
+			var again = TextureFactory.GetTexture(png);
 			Assert.NotSame(t, again);
 			Assert.Equal(TextureFilterMode.Linear, again.textureId.MagFilter);
 			Assert.Throws<FileNotFoundException>(() => TextureFactory.GetTexture("/Application/Content/Textures/none.png"));
