@@ -34,6 +34,8 @@ namespace LorvaRia.Tests
 		{
 			Log = new StringWriter();
 			Console.SetError(Log);
+			// Other tests drew with contexts of their own; the program cache in RenderState is theirs.
+			RenderState.NewFrame();
 			if (!started)
 				AppMain.Initialize();
 			else

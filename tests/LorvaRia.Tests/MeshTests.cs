@@ -14,6 +14,12 @@ namespace LorvaRia.Tests
 		Camera camera = Device.Camera();
 		Texture texture = TextureFactory.GetTexture(Touch);
 
+		public MeshTests()
+		{
+			// Fresh quads, not the ones other tests have lit or moved.
+			MeshFactory.Clear();
+		}
+
 		/// <summary>Places the mesh, renders it once and checks its matrix and bounds.</summary>
 		void RenderPlaced(Mesh Mesh, bool WorldViewProjection = true)
 		{
