@@ -180,6 +180,7 @@ namespace Sce.PlayStation.Core.Graphics
 					uniformSizes.Add(m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 1);
 				}
 			UniformValues = new object[uniformNames.Count];
+			SamplerCount = uniformTypes.FindAll(t => t == ShaderUniformType.Sampler2D).Count;
 		}
 
 		static ShaderAttributeType AttributeType(string Type)
@@ -216,10 +217,7 @@ namespace Sce.PlayStation.Core.Graphics
 		public ShaderUniformType GetUniformType(int Index) { return uniformTypes[Index]; }
 		public int GetUniformSize(int Index) { return uniformSizes[Index]; }
 
-		internal int SamplerCount
-		{
-			get { return uniformTypes.FindAll(t => t == ShaderUniformType.Sampler2D).Count; }
-		}
+		internal int SamplerCount;
 
 		public void SetAttributeStream(int Index, int Stream)
 		{

@@ -107,7 +107,7 @@ namespace LorvaRia.Tests
 			lastCheck.SetValue(null, DateTime.Now.AddSeconds(-3));
 			SoundEffect.PlayEffect(Jump);
 			Assert.DoesNotContain(first, Playing());
-			Assert.Equal(3, log.ToString().Split('\n').Count(l => l.Trim() == "sound play " + Jump));
+			Assert.Equal(3, Device.Count(log, "sound play " + Jump));
 		}
 	}
 }

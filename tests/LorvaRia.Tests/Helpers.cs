@@ -85,7 +85,7 @@ namespace LorvaRia.Tests
 
 		public static int Count(string Line)
 		{
-			return Log.ToString().Split('\n').Count(l => l.Trim() == Line);
+			return Device.Count(Log, Line);
 		}
 	}
 
@@ -151,6 +151,12 @@ namespace LorvaRia.Tests
 				if (program.GetUniformName(i) == Uniform)
 					return program.UniformValues[i];
 			throw new KeyNotFoundException(Uniform);
+		}
+
+		/// <summary>How many lines of the log are Line.</summary>
+		public static int Count(StringWriter Log, string Line)
+		{
+			return Log.ToString().Split('\n').Count(l => l.Trim() == Line);
 		}
 
 		/// <summary>Ends the frame and gives the frame buffer of each of its draw calls.</summary>

@@ -58,7 +58,7 @@ namespace LorvaRia.Tests
 
 		int Count(string Line)
 		{
-			return log.ToString().Split('\n').Count(l => l.Trim() == Line);
+			return Device.Count(log, Line);
 		}
 
 		[Fact]
