@@ -76,9 +76,7 @@ namespace LorvaRia
 				else
 					world.Value = Matrix4.Identity;
 				
-				// With a static map world is identity, so the sphere centre stays at the origin
-				// even when the mesh is moved.
-				BoundingSphere.Center = Matrix4.TransformPoint(world.Value, Vector3.Zero);
+				BoundingSphere.Center = Matrix4.TransformPoint(Transform.World, Vector3.Zero);
 				// The smallest scale axis is used, so non-uniform scaling shrinks the sphere
 				// rather than enlarging it.
 				BoundingSphere.CurrentRadius = Math.Min(Math.Min(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;

@@ -83,19 +83,18 @@ namespace LorvaRia
 				-l.LightSize.X * 2f / this.MapSize.X,
 				-l.LightSize.Y * 2f / this.MapSize.Y, 1);
 
-			// Offset from the map origin, scaled so a light at Position + MapSize lands at +2; the
-			// quad space is assumed to start at -1.
+			// Offset from the map's centre, scaled so a light at Position + MapSize / 2 lands at
+			// the corner +1.
 			Vector3 lightCenter = new Vector3(
 				(l.Position.X - this.Position.X) * 2f / MapSize.X,
 				(l.Position.Y - this.Position.Y) * 2f / MapSize.Y,
 				0);
 
-			// Applied right to left: translate, then scale, then rotate, so the offset is also
-			// scaled and rotated.
+			// Applied right to left: scale, then rotate about the light's centre, then translate.
 			this.lightWorlds.Add(
+				Matrix4.Translation(lightCenter) *
 				Matrix4.RotationZ(-l.Rotation) *
-				Matrix4.Scale(lightSize) *
-				Matrix4.Translation(lightCenter));
+				Matrix4.Scale(lightSize));
 
 			return l;
 		}
@@ -120,9 +119,9 @@ namespace LorvaRia
 				0);
 
 			this.lightWorlds.Add(
+				Matrix4.Translation(lightCenter) *
 				Matrix4.RotationZ(-light.Rotation) *
-				Matrix4.Scale(lightSize) *
-				Matrix4.Translation(lightCenter));
+				Matrix4.Scale(lightSize));
 		}
 
 		/// <summary>
@@ -169,9 +168,9 @@ namespace LorvaRia
 						0);
 
 					this.lightWorlds[i] =
+						Matrix4.Translation(lightCenter) *
 						Matrix4.RotationZ(-l.Rotation) *
-						Matrix4.Scale(lightSize) *
-						Matrix4.Translation(lightCenter);
+						Matrix4.Scale(lightSize);
 
 					// A map-wide update also decrements lights that were already at 0.
 					l.NeedsUpdate--;

@@ -22,6 +22,7 @@ namespace LorvaRia
 			overlay = new Sprite(OverlayTexture);
 			overlay.Width = Context.Screen.Width;
 			overlay.Height = Context.Screen.Height;
+			overlay.Color.W = 0;
 		}
 
 		public void Render(Camera Camera, float Time, GraphicsContext Context)
@@ -29,7 +30,7 @@ namespace LorvaRia
 			// Idle and fully transparent: nothing is drawn.
 			if (timeLeft == 0 && overlay.Color.W < 0.01f)
 				return;
-			else if (timeLeft == 0 && overlay.Color.W > 1)
+			else if (timeLeft == 0 && overlay.Color.W >= 1)
 			{
 				overlayBatch.BeginDraw(Context);
 				overlayBatch.DrawSprite(overlay, Context);

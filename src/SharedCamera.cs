@@ -136,12 +136,13 @@ namespace LorvaRia {
             return newPosition.Xyz;
         }
         /// <summary>
-        /// Position.Z is the distance along the picking ray from its start on the near plane.
+        /// Position.Z is the view depth, as WorldToScreen gives it; the picking ray starts at the
+        /// near distance.
         /// </summary>
         public Vector3 ScreenToWorld (ref Vector3 Position) {
             Ray toScreen;
             ComputePickingRay(Position.X, Position.Y, out toScreen);
-            return (toScreen.Normal * Position.Z) + toScreen.Point;
+            return this.Position + (toScreen.Point - this.Position) * (Position.Z / CameraFrustum.nearDist);
         }
     }
 }

@@ -44,12 +44,12 @@ namespace LorvaRia {
             Normal = Normal.Normalize();
         }
         public Vector3 ProjectPointOnLine(Vector3 Point) {
-            Point = Point.ProjectOnNormal(ref Normal);
+            Point = (Point - this.Point).ProjectOnNormal(ref Normal);
             Vector3.Add(ref this.Point, ref Point, out Point);
             return Point;
         }
         public static void ProjectPointOnLine(ref Ray Ray, ref Vector3 Point, out Vector3 Result) {
-            Result = Point.ProjectOnNormal(ref Ray.Normal);
+            Result = (Point - Ray.Point).ProjectOnNormal(ref Ray.Normal);
             Vector3.Add(ref Ray.Point, ref Result, out Result);
             return;
         }

@@ -254,13 +254,13 @@ namespace LorvaRia
 
 				v.Add(v1);
 				v.Add(v2);
-				v.Add(v3);
 				v.Add(v4);
+				v.Add(v3);
 
 				uv.Add(uv1);
 				uv.Add(uv2);
-				uv.Add(uv3);
 				uv.Add(uv4);
+				uv.Add(uv3);
 
 				left += obj.Width;
 			}

@@ -34,8 +34,7 @@ namespace LorvaRia
 				// matrix.
 				Matrix4.Multiply(ref CurrentCamera.ViewProjection, ref Transform.World, out world.Value);
 
-				// The sphere centre is therefore taken in clip space rather than world space.
-				BoundingSphere.Center = Matrix4.TransformPoint(world.Value, Vector3.Zero);
+				BoundingSphere.Center = Matrix4.TransformPoint(Transform.World, Vector3.Zero);
 				BoundingSphere.CurrentRadius = Math.Min(Math.Min(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
 				if( useBB ) BoundingBox.Transform( ref Transform.World );
 			}

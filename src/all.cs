@@ -118,7 +118,7 @@ namespace LorvaRia {
                 float tdato;
                 // The entry face is on the axis with the largest entry t. The other two
                 // coordinates at that t must lie within the box.
-                if (tmin.X > tmin.Y && tmin.X > tmin.Z) {
+                if (tmin.X >= tmin.Y && tmin.X >= tmin.Z) {
                     // A negative entry t means the box is behind the ray.
                     if (tmin.X < 0) return false;
                     tdato = Ray.Point.Z + tmin.X * Ray.Normal.Z;
@@ -127,7 +127,7 @@ namespace LorvaRia {
                     if (tdato < CurrentMin.Y || tdato > CurrentMax.Y) return false;
                     return true;
                 }
-                else if (tmin.Y > tmin.X && tmin.Y > tmin.Z) {
+                else if (tmin.Y >= tmin.X && tmin.Y >= tmin.Z) {
                     if (tmin.Y < 0) return false;
                     tdato = Ray.Point.Z + tmin.Y * Ray.Normal.Z;
                     if (tdato < CurrentMin.Z || tdato > CurrentMax.Z) return false;

@@ -27,6 +27,10 @@ namespace LorvaRia.Tests
 			var back = camera.WorldToScreen(ref world);
 			Assert.Equal(600, back.X, 1);
 			Assert.Equal(100, back.Y, 1);
+			Assert.Equal(30, back.Z, 3);
+			var p = new Vector3(3, 2, -1);
+			screen = camera.WorldToScreen(ref p);
+			Device.Near(p, camera.ScreenToWorld(ref screen));
 
 			Ray ray;
 			camera.ComputePickingRay(480, 272, out ray);

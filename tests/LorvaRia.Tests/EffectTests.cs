@@ -120,6 +120,8 @@ namespace LorvaRia.Tests
 			var overlay = new Overlay(Touch, context);
 			var sprite = Device.Field<Sprite>(overlay, "overlay");
 			Assert.Equal(960, sprite.Width);
+			overlay.Render(camera, 0.1f, context);
+			Assert.Empty(Device.Draws(context));
 			overlay.Show(1);
 			overlay.Render(camera, 0.25f, context);
 			Assert.Equal(0.25f, sprite.Color.W);
@@ -128,7 +130,10 @@ namespace LorvaRia.Tests
 			Assert.Equal(OverlayStatus.Visible, overlay.CurrentStatus);
 			Assert.Equal(1f, sprite.Color.W);
 			overlay.Render(camera, 0.1f, context);
-			Assert.Equal(2, Device.Draws(context).Count);
+			overlay.Render(camera, 0.1f, context);
+			Assert.Equal(3, Device.Draws(context).Count);
+			Assert.Equal(OverlayStatus.Visible, overlay.CurrentStatus);
+			Assert.Equal(1f, sprite.Color.W);
 
 			overlay.Hide(2);
 			overlay.Render(camera, 0.5f, context);
@@ -159,6 +164,8 @@ namespace LorvaRia.Tests
 			Assert.InRange(p.Size, 1, 2);
 			Assert.Single(Device.Draws(context));
 			Assert.Equal(camera.Position, Device.Uploaded(context, "cameraPos"));
+			// Additive blending ignores alpha, so the point shader scales the colour by it.
+			Assert.Contains("c.rgb * c.a", System.IO.File.ReadAllText("/Application/Content/Shaders/PointShader.fcg"));
 
 			for (int i = 0; i < 40 && !system.Finished; i++)
 				system.Render(camera, 0.05f, context);

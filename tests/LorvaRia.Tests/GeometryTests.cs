@@ -56,6 +56,13 @@ namespace LorvaRia.Tests
 			Assert.True(box.IntersectsWith(ref along));
 			Assert.False(box.IntersectsWith(ref miss));
 			Assert.False(box.IntersectsWith(ref away));
+
+			// Equal entry distances on X and Y: a tied axis is taken, not the unentered Z.
+			var unit = new AABB() { Min = new Vector3(-1, -1, -1), Max = new Vector3(1, 1, 1) };
+			var identity = Matrix4.Identity;
+			unit.Transform(ref identity);
+			var diagonal = RayAt(-2, -2, 0, 1, 1, 0);
+			Assert.True(unit.IntersectsWith(ref diagonal));
 		}
 
 		[Fact]
@@ -77,14 +84,14 @@ namespace LorvaRia.Tests
 		[Fact]
 		public void RayProjectsPointsOntoItsLine()
 		{
-			var a = new Vector3(0, 0, 0);
-			var b = new Vector3(0, 0, 10);
+			var a = new Vector3(1, 1, 1);
+			var b = new Vector3(1, 1, 10);
 			var ray = new Ray(ref a, ref b);
-			var p = new Vector3(3, 4, 6);
+			var p = new Vector3(4, 6, 3);
 			Vector3 onLine;
 			Ray.ProjectPointOnLine(ref ray, ref p, out onLine);
-			Device.Near(new Vector3(0, 0, 6), ray.ProjectPointOnLine(p));
-			Device.Near(new Vector3(0, 0, 6), onLine);
+			Device.Near(new Vector3(1, 1, 3), ray.ProjectPointOnLine(p));
+			Device.Near(new Vector3(1, 1, 3), onLine);
 		}
 
 		[Fact]

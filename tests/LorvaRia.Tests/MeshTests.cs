@@ -31,6 +31,7 @@ namespace LorvaRia.Tests
 			if (WorldViewProjection)
 				Device.Near(camera.ViewProjection * Mesh.Transform.World, (Matrix4)Device.Uploaded(context, "worldViewProjection"));
 			Assert.Equal(2 * (float)Math.Sqrt(2), Mesh.BoundingSphere.CurrentRadius, 4);
+			Device.Near(at, Mesh.BoundingSphere.Center);
 		}
 
 		[Fact]
@@ -39,7 +40,6 @@ namespace LorvaRia.Tests
 			var cel = MeshFactory.GetQuad<CelMesh>();
 			cel.Texture.Value = texture;
 			RenderPlaced(cel);
-			Device.Near(new Vector3(1, 2, 3), cel.BoundingSphere.Center);
 			Device.Near(new Vector3(0, 20, 0), (Vector3)Device.Uploaded(context, "lightPosition"));
 			Device.Near(cel.Transform.World.Inverse(), (Matrix4)Device.Uploaded(context, "worldInverse"));
 
@@ -58,7 +58,6 @@ namespace LorvaRia.Tests
 			var basic = MeshFactory.GetQuad<BasicMesh>();
 			basic.Texture.Value = texture;
 			RenderPlaced(basic);
-			Device.Near(new Vector3(1, 2, 3), basic.BoundingSphere.Center);
 
 			var halo = MeshFactory.GetQuad<HaloMesh>();
 			RenderPlaced(halo);
@@ -107,8 +106,12 @@ namespace LorvaRia.Tests
 			var draws = Device.Draws(context);
 			Assert.Equal(4, draws.Count);
 			Assert.NotSame(context.Screen, draws[0]);
-			// The last light drawn is the second: 5 units from the map's position, scaled by -2 * 2 / 10.
-			Device.Near(new Vector3(-0.4f, -0.4f, 0), ((Matrix4)Device.Uploaded(context, "world")).TransformPoint(Vector3.Zero));
+			// The map is centred on its position: the first light lands in the middle, the second,
+			// half the map away, at the corner; each is scaled by -2 * 2 / 10 about its own centre.
+			var worlds = Device.Field<System.Collections.Generic.List<Matrix4>>(map, "lightWorlds");
+			Device.Near(new Vector3(-0.4f, -0.4f, 0), worlds[0].TransformPoint(new Vector3(1, 1, 0)));
+			Device.Near(new Vector3(1, 1, 0), ((Matrix4)Device.Uploaded(context, "world")).TransformPoint(Vector3.Zero));
+			Assert.Contains("/ mapSize + 0.5", System.IO.File.ReadAllText("/Application/Content/Shaders/BasicShaderLM.vcg"));
 
 			second.Enabled = false;
 			map.Render(context);
@@ -173,6 +176,7 @@ namespace LorvaRia.Tests
 			var screen = camera.WorldToScreen(ref near.Transform.Position);
 			Assert.Equal(600, screen.X, 0);
 			Assert.Equal(200, screen.Y, 0);
+			Assert.Equal(30, screen.Z, 3);
 			Device.Near(Vector3.Zero, far.Transform.Position);
 			picker.End();
 			Assert.False(picker.Move(ref to));

@@ -150,16 +150,40 @@ namespace LorvaRia.Tests
 			var text = new Sprite(Touch) { Font = font, Text = "A A" };
 			Assert.Equal(12, text.textVertices.Length);
 			Assert.Equal(25, text.TextWidth);
-			Assert.Equal(new Vector2(15, 20), text.textVertices[7]);
-			Assert.Equal(new Vector2(0.5f, 1), text.textUvs[3]);
+			Assert.Equal(new Vector2(15, 20), text.textVertices[6]);
+			Assert.Equal(new Vector2(0.5f, 1), text.textUvs[2]);
 
 			text.TextWidth = 50;
 			Assert.Equal(40, text.TextHeight);
-			Assert.Equal(new Vector2(30, 40), text.textVertices[7]);
+			Assert.Equal(new Vector2(30, 40), text.textVertices[6]);
 			text.TextHeight = 10;
 			Assert.Equal(12.5f, text.TextWidth);
 			text.Text = "AA";
 			Assert.Equal(10, text.TextWidth);
+		}
+
+		[Fact]
+		public void GlyphCornersReachTheBatchInPerimeterOrder()
+		{
+			var digits = new TileSheet("/Application/Content/Tiles/fuentenumeros.xml");
+			var batch = new SpriteBatch(4, 960, 544);
+			var text = new Sprite(digits.textureId) { Font = digits.ToCharFont(), Text = "1", X = 124, Y = 60 };
+			var vertices = Device.Field<Vector3[]>(batch, "vertices");
+			var uvs = Device.Field<Vector2[]>(batch, "uvs");
+			batch.BeginDraw(context);
+			batch.DrawSprite(text, context);
+			batch.DrawSprite(text, new Vector2(0, 100), context);
+			foreach (int j in new int[] { 0, 4 })
+			{
+				float y = j == 0 ? 60 : 160;
+				Assert.Equal(new Vector3(124, y, 0), vertices[j]);
+				Assert.Equal(new Vector3(160, y, 0), vertices[j + 1]);
+				Assert.Equal(new Vector3(160, y + 50, 0), vertices[j + 2]);
+				Assert.Equal(new Vector3(124, y + 50, 0), vertices[j + 3]);
+				Assert.Equal(new Vector2(0.2f, 1), uvs[j + 2]);
+				Assert.Equal(new Vector2(0.1f, 1), uvs[j + 3]);
+			}
+			batch.EndDraw(context);
 		}
 
 		[Fact]
