@@ -60,8 +60,8 @@ namespace LorvaRia
 				
 				// The sphere centre is the world-space origin of the object.
 				BoundingSphere.Center = Matrix4.TransformPoint(world.Value, Vector3.Zero);
-				// Minimum scale axis times the base radius; scale (2,1,3) with radius 5 gives 5.
-				BoundingSphere.CurrentRadius = Math.Min(Math.Min(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
+				// Largest scale axis times the base radius; scale (2,1,3) with radius 5 gives 15.
+				BoundingSphere.CurrentRadius = Math.Max(Math.Max(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
 				if( useBB ) BoundingBox.Transform( ref Transform.World );
 			}
 			

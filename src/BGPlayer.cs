@@ -42,8 +42,8 @@ namespace LorvaRia {
             timeLeft = 1f;
         }
         /// <summary>
-        /// Call once per frame with elapsed seconds; FadeOut lowers the volume linearly from 1 to 0
-        /// over one second, then stops.
+        /// Call once per frame with elapsed seconds; FadeOut lowers the volume linearly from the
+        /// 0.5 that Play sets to 0 over one second, then stops.
         /// </summary>
         internal static void Update(float Time) {
             if (playingBG == null) return;
@@ -59,7 +59,7 @@ namespace LorvaRia {
                 timeLeft = 0f;
                 onFade = false;
                 Stop();
-            } else playingBG.Volume = timeLeft;
+            } else playingBG.Volume = timeLeft * 0.5f;
         }
 	}
 }

@@ -35,7 +35,7 @@ namespace LorvaRia
 				worldInverse.Value = Transform.World.Inverse();
 
 				BoundingSphere.Center = Matrix4.TransformPoint(Transform.World, Vector3.Zero);
-				BoundingSphere.CurrentRadius = Math.Min(Math.Min(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
+				BoundingSphere.CurrentRadius = Math.Max(Math.Max(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
 				if (useBB) BoundingBox.Transform(ref Transform.World);
 			}
 

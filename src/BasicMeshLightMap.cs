@@ -77,9 +77,9 @@ namespace LorvaRia
 					world.Value = Matrix4.Identity;
 				
 				BoundingSphere.Center = Matrix4.TransformPoint(Transform.World, Vector3.Zero);
-				// The smallest scale axis is used, so non-uniform scaling shrinks the sphere
-				// rather than enlarging it.
-				BoundingSphere.CurrentRadius = Math.Min(Math.Min(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
+				// The largest scale axis is used, so the sphere still encloses a non-uniformly
+				// scaled mesh.
+				BoundingSphere.CurrentRadius = Math.Max(Math.Max(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
 				if( useBB ) BoundingBox.Transform( ref Transform.World );
 			}
 			

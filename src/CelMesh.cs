@@ -51,9 +51,9 @@ namespace LorvaRia
 				Matrix4.Inverse(ref Transform.World, out worldInverse.Value);
 
 				BoundingSphere.Center = Matrix4.TransformPoint(world.Value, Vector3.Zero);
-				// The smallest scale axis is used, so a non-uniform scale gives a sphere that can
-				// be smaller than the mesh.
-				BoundingSphere.CurrentRadius = Math.Min(Math.Min(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
+				// The largest scale axis is used, so a non-uniform scale still gives a sphere
+				// that encloses the mesh.
+				BoundingSphere.CurrentRadius = Math.Max(Math.Max(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
 
 				if (useBB)
 					BoundingBox.Transform(ref Transform.World);

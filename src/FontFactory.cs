@@ -17,8 +17,9 @@ namespace LorvaRia {
         public static void PreloadFont(string FontFile) {
             if (!fonts.ContainsKey(FontFile)) {
                 var xml = new XmlSerializer(typeof(List<CharInfo>));
-                var lstream = File.OpenRead(FontFile);
-                List<CharInfo> ff = (List<CharInfo>)xml.Deserialize(lstream);
+                List<CharInfo> ff;
+                using (var lstream = File.OpenRead(FontFile))
+                    ff = (List<CharInfo>)xml.Deserialize(lstream);
                 Dictionary<char, CharFont> dc = new Dictionary<char, CharFont>();
                 foreach (var item in ff) {
                     CharFont cf = new CharFont{ UV=new Vector4(item.X1,item.X2,item.Y1,item.Y2), Height=item.Height, Width=item.Width};

@@ -47,7 +47,7 @@ namespace LorvaRia
 				world.Value = Transform.World;
 				
 				BoundingSphere.Center = Matrix4.TransformPoint(world.Value, Vector3.Zero);
-				BoundingSphere.CurrentRadius = Math.Min(Math.Min(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
+				BoundingSphere.CurrentRadius = Math.Max(Math.Max(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
 				
 				// Direction from the halo centre to the camera; it becomes NaN when the camera
 				// sits exactly at the centre.

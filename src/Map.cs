@@ -548,7 +548,7 @@ namespace LorvaRia {
 							// Es mortal?
 							if (cel.Kill)
 								Matar();
-							else if ( cel.Jump ) {
+							else if ( cel.Jump && !killed ) {
 								// A springboard launches at -20, the fall-speed cap, against -12
 								// for a normal jump, and scores 2 points instead of 1.
 								velocidadY = -20;

@@ -51,7 +51,7 @@ namespace LorvaRia
 				worldInverse.Value = Transform.World.Inverse();
 				// Transform.World is used directly because this class keeps no world uniform.
 				BoundingSphere.Center = Matrix4.TransformPoint(Transform.World, Vector3.Zero);
-				BoundingSphere.CurrentRadius = Math.Min(Math.Min(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
+				BoundingSphere.CurrentRadius = Math.Max(Math.Max(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
 				if( useBB ) BoundingBox.Transform( ref Transform.World );
 			}
 			

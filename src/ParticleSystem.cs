@@ -14,7 +14,7 @@ namespace LorvaRia
 		public static void Clear()
 		{
 			// Clear particles
-			foreach (var p in parts)
+			foreach (var p in parts.ToArray())
 				p.Dispose();
 		
 			parts.Clear();
@@ -240,6 +240,7 @@ namespace LorvaRia
 		public void Dispose()
 		{
 			pointsBuffer.Dispose();
+			parts.Remove(this);
 		}
 
 		static List<ParticleSystem> parts = new List<ParticleSystem>();

@@ -61,7 +61,7 @@ namespace LorvaRia
 			// Only pixels whose stencil is still 0 pass, and each passing pixel is incremented, so
 			// overlapping shadow triangles darken a pixel only once. The stencil buffer must be
 			// cleared each frame.
-			Context.SetStencilFunc(StencilFuncMode.NotEqual, 0x0, 0xff, 0xff);
+			Context.SetStencilFunc(StencilFuncMode.Equal, 0x0, 0xff, 0xff);
 			Context.SetStencilOp(StencilOpMode.Keep, StencilOpMode.Keep, StencilOpMode.Incr);
 			
 			base.Render(CurrentCamera, Context);

@@ -78,8 +78,8 @@ namespace LorvaRia
 						break;
 				}
 				
-				// Uniform types with no case leave newParameter null; it is still stored, and
-				// SetParameters would then throw on it.
+				// Uniform types with no case get no parameter, so SetParameters passes them over.
+				if( newParameter == null ) continue;
 				newParametersList.Add(newParameter);
 				// Add throws on a duplicate uniform name.
 				parameters.Add(uniform.UniformName, newParameter);

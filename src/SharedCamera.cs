@@ -43,11 +43,12 @@ namespace LorvaRia {
             Vector3 direction = Target - Position;
             float dir_len = direction.Length();
             direction = direction.Normalize();
-            // This flattens the direction onto the XZ plane with Z negated, and the X-axis move
-            // follows this vector.
-            Vector3 normalized = new Vector3(direction.X, 0f, -direction.Z);
+            // This flattens the direction onto the XZ plane and turns it a quarter turn, so the
+            // X-axis move goes sideways; the Y-axis move goes along the flattened direction.
+            Vector3 normalized = new Vector3(-direction.Z, 0f, direction.X);
             Vector3 normalized2;
-            Vector3.Cross(ref direction, ref normalized, out normalized2);
+            Vector3 up = Vector3.UnitY;
+            Vector3.Cross(ref up, ref normalized, out normalized2);
             Position.X += (normalized.X * delta.X * dir_len);
             Position.Z += (normalized.Z * delta.X * dir_len);
             Target.X += (normalized.X * delta.X * dir_len);

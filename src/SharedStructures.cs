@@ -54,19 +54,17 @@ namespace LorvaRia {
             return;
         }
         public float LineDistance(Vector3 Point) {
-            Point.ProjectOnNormal(ref Normal);
-            Vector3.Add(ref this.Point, ref Point, out Point);
+            Vector3 onLine = ProjectPointOnLine(Point);
+            Vector3.Subtract(ref Point, ref onLine, out Point);
             return Point.Length();
         }
         public float RayDistance(Vector3 Point) {
-            float hyp = Vector3.Dot(ref this.Point, ref Point);
+            float hyp = Vector3.Dot(Point - this.Point, Normal);
             if (hyp < 0f) {
                 Vector3.Subtract(ref Point, ref this.Point, out Point);
                 return -Point.Length();
             }
-            Point.ProjectOnNormal(ref Normal);
-            Vector3.Add(ref this.Point, ref Point, out Point);
-            return Point.Length();
+            return LineDistance(Point);
         }
     }
     public struct Plane {

@@ -154,7 +154,8 @@ namespace LorvaRia
 			}
 
 			// Example: target width 200 over glyph widths summing 50 gives textScale 4. Empty text
-			// makes ancho 0 and the scale infinite.
+			// keeps the scale it had.
+			if (ancho == 0) return;
 			this.textScale = Width / ancho;
 
 			this.textHeight = this.textScale * Alto;
@@ -179,7 +180,8 @@ namespace LorvaRia
 				ancho += this.font[actual].Width;
 			}
 
-			// Empty text leaves Altomax 0, giving an infinite or NaN scale.
+			// Empty text leaves Altomax 0 and keeps the scale it had.
+			if (Altomax == 0) return;
 			this.textScale = Alto / Altomax;
 
 			this.textWidth = this.textScale * ancho;

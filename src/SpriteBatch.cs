@@ -47,7 +47,7 @@ namespace LorvaRia
 		{
 			// Disposes every batch ever created, including ones the caller still holds; those must
 			// not be drawn again.
-			foreach (SpriteBatch sb in SpriteBatch.batches)
+			foreach (SpriteBatch sb in SpriteBatch.batches.ToArray())
 				sb.Dispose();
 
 			SpriteBatch.batches.Clear();
@@ -499,6 +499,7 @@ namespace LorvaRia
 		{
 			// The shader is not disposed here, as it comes from ShaderFactory and may be shared.
 			this.batchBuffer.Dispose();
+			SpriteBatch.batches.Remove(this);
 		}
 	}
 }

@@ -108,7 +108,7 @@ namespace LorvaRia
 		// Load standard PNG
 		void LoadPNG(string TextureFile, bool FlipX, bool CreateMipMaps, bool FilterNearest)
 		{
-			textureId = new Texture2D(TextureFile, false);
+			textureId = new Texture2D(TextureFile, CreateMipMaps);
 			textureFile = TextureFile;
 
 			texWidth  = textureId.Width;
@@ -154,7 +154,10 @@ namespace LorvaRia
 			else if (headerText == "GST10CMP")	// Compressed Integer GS Texture
 				InputStream = new DeflateStream(randomFile, CompressionMode.Decompress, CompressionLevel.Level6);
 			else
+			{
+				randomFile.Close();
 				throw new InvalidOperationException();
+			}
 
 			// Get size
 			texWidth = lightReader.ReadInt32();

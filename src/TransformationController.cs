@@ -169,7 +169,7 @@ namespace LorvaRia {
         }
         private Quaternion CreateQuaternion() {
             if (useFreeRotation) return FreeRotation;
-            else return Quaternion.RotationAxis(Vector3.UnitY, Rotation.Z) * Quaternion.RotationAxis(Vector3.UnitX, Rotation.X) * Quaternion.RotationAxis(Vector3.UnitY, Rotation.Y);
+            else return Quaternion.RotationAxis(Vector3.UnitY, Rotation.Z) * Quaternion.RotationAxis(Vector3.UnitX, Rotation.X) * Quaternion.RotationAxis(Vector3.UnitZ, Rotation.Y);
         }
         #endregion
         #region SWB

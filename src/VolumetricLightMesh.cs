@@ -35,7 +35,7 @@ namespace LorvaRia
 				Matrix4.Multiply(ref CurrentCamera.ViewProjection, ref Transform.World, out world.Value);
 
 				BoundingSphere.Center = Matrix4.TransformPoint(Transform.World, Vector3.Zero);
-				BoundingSphere.CurrentRadius = Math.Min(Math.Min(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
+				BoundingSphere.CurrentRadius = Math.Max(Math.Max(Transform.Scale.X, Transform.Scale.Y), Transform.Scale.Z) * BoundingSphere.Radius;
 				if( useBB ) BoundingBox.Transform( ref Transform.World );
 			}
 

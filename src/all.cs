@@ -148,8 +148,8 @@ namespace LorvaRia {
 
 
         /// <summary>
-        /// Only the two stored corners are transformed, then re-sorted per axis, so CurrentMin
-        /// &lt;= CurrentMax holds even under a mirroring matrix.
+        /// All eight corners are transformed and sorted per axis, so the world box encloses a
+        /// rotated box and CurrentMin &lt;= CurrentMax holds even under a mirroring matrix.
         /// </summary>
         public void Transform(ref Matrix4 World) {
             Vector3 tmp1 = World.TransformPoint(Max);
@@ -161,6 +161,16 @@ namespace LorvaRia {
             CurrentMin.X = Math.Min(tmp1.X, tmp2.X);
             CurrentMin.Y = Math.Min(tmp1.Y, tmp2.Y);
             CurrentMin.Z = Math.Min(tmp1.Z, tmp2.Z);
+            // The six other corners widen the box
+            for (int i = 1; i < 7; i++) {
+                tmp1 = World.TransformPoint(new Vector3((i & 1) == 0 ? Min.X : Max.X, (i & 2) == 0 ? Min.Y : Max.Y, (i & 4) == 0 ? Min.Z : Max.Z));
+                CurrentMax.X = Math.Max(CurrentMax.X, tmp1.X);
+                CurrentMax.Y = Math.Max(CurrentMax.Y, tmp1.Y);
+                CurrentMax.Z = Math.Max(CurrentMax.Z, tmp1.Z);
+                CurrentMin.X = Math.Min(CurrentMin.X, tmp1.X);
+                CurrentMin.Y = Math.Min(CurrentMin.Y, tmp1.Y);
+                CurrentMin.Z = Math.Min(CurrentMin.Z, tmp1.Z);
+            }
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Sce.PlayStation.Core.Graphics
 	public enum TextureFilterMode { Nearest, Linear, Disabled }
 	public enum TextureWrapMode { ClampToEdge, Repeat }
 	public enum ShaderAttributeType { Float, FloatVector2, FloatVector3, FloatVector4 }
-	public enum ShaderUniformType { Float, FloatVector2, FloatVector3, FloatVector4, FloatMatrix4, Int, Sampler2D }
+	public enum ShaderUniformType { Float, FloatVector2, FloatVector3, FloatVector4, FloatMatrix3, FloatMatrix4, Int, Sampler2D }
 
 	public struct DepthFunc
 	{
@@ -202,6 +202,7 @@ namespace Sce.PlayStation.Core.Graphics
 				case "float2": return ShaderUniformType.FloatVector2;
 				case "float3": return ShaderUniformType.FloatVector3;
 				case "float4": return ShaderUniformType.FloatVector4;
+				case "float3x3": return ShaderUniformType.FloatMatrix3;
 				case "float4x4": return ShaderUniformType.FloatMatrix4;
 				case "int": return ShaderUniformType.Int;
 				case "sampler2D": return ShaderUniformType.Sampler2D;
@@ -256,6 +257,8 @@ namespace Sce.PlayStation.Core.Graphics
 		List<FrameBuffer> draws = new List<FrameBuffer>();
 		/// <summary>The frame buffer of each draw call of the last frame shown.</summary>
 		public List<FrameBuffer> LastFrame = new List<FrameBuffer>();
+		/// <summary>The last stencil function set.</summary>
+		public StencilFuncMode StencilMode = StencilFuncMode.Always;
 
 		public GraphicsContext()
 		{
@@ -303,7 +306,7 @@ namespace Sce.PlayStation.Core.Graphics
 		public void SetViewport(int X, int Y, int Width, int Height) { }
 		public void SetCullFace(CullFaceMode Mode, CullFaceDirection Direction) { }
 		public void SetBlendFunc(BlendFuncMode Mode, BlendFuncFactor Source, BlendFuncFactor Destination) { }
-		public void SetStencilFunc(StencilFuncMode Mode, int Reference, int CompareMask, int WriteMask) { }
+		public void SetStencilFunc(StencilFuncMode Mode, int Reference, int CompareMask, int WriteMask) { StencilMode = Mode; }
 		public void SetStencilOp(StencilOpMode Fail, StencilOpMode DepthFail, StencilOpMode Pass) { }
 		public void SwapBuffers()
 		{

@@ -31,7 +31,8 @@ namespace LorvaRia.Tests
 			Assert.Equal(0.5f, BGPlayer.PlayingBG.Volume);
 			BGPlayer.FadeOut();
 			BGPlayer.Update(0.4f);
-			Assert.Equal(0.6f, BGPlayer.PlayingBG.Volume, 4);
+			// The fade starts from the track's own volume, never louder.
+			Assert.Equal(0.3f, BGPlayer.PlayingBG.Volume, 4);
 			BGPlayer.Update(0.7f);
 			Assert.Null(BGPlayer.PlayingBG);
 			Assert.Equal(new string[] { "bgm play " + Track, "bgm stop " + Track },
@@ -80,7 +81,7 @@ namespace LorvaRia.Tests
 			BGPlayer.FadeOut();
 			Game.Play(new SlowInput("\n\n\n"), 3);
 			Assert.NotNull(BGPlayer.PlayingBG);
-			Assert.InRange(BGPlayer.PlayingBG.Volume, 0.5f, 0.95f);
+			Assert.InRange(BGPlayer.PlayingBG.Volume, 0.25f, 0.475f);
 		}
 
 		static List<SoundPlayer> Playing()

@@ -56,8 +56,12 @@ namespace LorvaRia.Tests
 			var camera = Device.Camera();
 			var delta = new Vector2(0.25f, 0);
 			camera.Strafe(ref delta);
-			// Looking down -Z, the move follows the flattened direction with Z negated.
-			Device.Near(new Vector3(0, 0, 10), camera.Target);
+			// Looking down -Z, an X move goes sideways and a Y move along the view.
+			Device.Near(new Vector3(10, 0, 0), camera.Target);
+			Device.Near(new Vector3(0, 0, 40), camera.Position - camera.Target);
+			delta = new Vector2(0, 0.25f);
+			camera.Strafe(ref delta);
+			Device.Near(new Vector3(10, 0, -10), camera.Target);
 			Device.Near(new Vector3(0, 0, 40), camera.Position - camera.Target);
 
 			camera = Device.Camera();

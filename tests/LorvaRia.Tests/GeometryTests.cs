@@ -63,6 +63,12 @@ namespace LorvaRia.Tests
 			unit.Transform(ref identity);
 			var diagonal = RayAt(-2, -2, 0, 1, 1, 0);
 			Assert.True(unit.IntersectsWith(ref diagonal));
+
+			// A quarter turn about Z: every corner counts, so the world box still encloses it.
+			var turned = Matrix4.RotationZ((float)Math.PI / 4);
+			unit.Transform(ref turned);
+			Device.Near(new Vector3(-(float)Math.Sqrt(2), -(float)Math.Sqrt(2), -1), unit.CurrentMin);
+			Device.Near(new Vector3((float)Math.Sqrt(2), (float)Math.Sqrt(2), 1), unit.CurrentMax);
 		}
 
 		[Fact]
@@ -92,6 +98,14 @@ namespace LorvaRia.Tests
 			Ray.ProjectPointOnLine(ref ray, ref p, out onLine);
 			Device.Near(new Vector3(1, 1, 3), ray.ProjectPointOnLine(p));
 			Device.Near(new Vector3(1, 1, 3), onLine);
+
+			// Distances to the line, and to the ray: negative from the start for a point behind it.
+			var ahead = new Vector3(4, 5, 3);
+			var behind = new Vector3(4, 5, -2);
+			Assert.Equal(5f, ray.LineDistance(ahead), 4);
+			Assert.Equal(5f, ray.RayDistance(ahead), 4);
+			Assert.Equal(5f, ray.LineDistance(behind), 4);
+			Assert.Equal(-(float)Math.Sqrt(34), ray.RayDistance(behind), 4);
 		}
 
 		[Fact]

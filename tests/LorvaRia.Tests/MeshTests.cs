@@ -25,7 +25,8 @@ namespace LorvaRia.Tests
 		{
 			var at = new Vector3(1, 2, 3);
 			Mesh.Transform.Place(ref at);
-			Mesh.Transform.SetScale(2);
+			// Stretched along Y, the sphere takes the largest scale so it still encloses the mesh.
+			Mesh.Transform.ScaleY = 2;
 			Mesh.Render(camera, context);
 			Assert.Single(Device.Draws(context));
 			if (WorldViewProjection)
@@ -146,6 +147,8 @@ namespace LorvaRia.Tests
 			shadow.Render(camera, context);
 			Assert.Single(Device.Draws(context));
 			Assert.Equal(2f, context.GetPolygonOffset().Units);
+			// Drawn only where the stencil is still clear, as it is at the frame's start.
+			Assert.Equal(StencilFuncMode.Equal, context.StencilMode);
 
 			var flat = shadow.Shadow.ShadowMatrix.Transform(new Vector4(1, 5, 0, 1));
 			Device.Near(new Vector3(2, 0, 0), flat.Xyz / flat.W);

@@ -160,6 +160,16 @@ namespace LorvaRia.Tests
 			parameters.SetParameters(context);
 			Assert.Equal(0.5f, ((float[])Device.Uploaded(context, "weights"))[2]);
 			Assert.Same(gauss.prog, context.GetShaderProgram());
+
+			// A uniform of a type with no parameter kind is passed over; the others still upload.
+			File.WriteAllText(Device.Temp("turn.vcg"), "uniform float3x3 turn;\nuniform float scale;\n");
+			File.WriteAllText(Device.Temp("turn.fcg"), "");
+			var turn = ShaderFactory.GetShader(Device.Temp("turn.cgx"), Device.Temp("turn.cgx"));
+			var turnParameters = new ShaderParameters(turn);
+			turn.Enable(context);
+			turnParameters["scale"].Cast<float>().Value = 3;
+			turnParameters.SetParameters(context);
+			Assert.Equal(3f, Device.Uploaded(context, "scale"));
 		}
 	}
 }

@@ -18,6 +18,12 @@ namespace LorvaRia.Tests
 			Assert.True(t.UpdateWorld());
 			Device.Near(new Vector3(0, 0, 3), t.World.TransformPoint(Vector3.UnitX));
 			Assert.False(t.UpdateWorld());
+
+			// Roll turns about Z.
+			var rolled = new TransformationController();
+			rolled.Roll = (float)Math.PI / 2;
+			rolled.UpdateWorld();
+			Device.Near(Vector3.UnitY, rolled.World.TransformPoint(Vector3.UnitX));
 		}
 
 		[Fact]
