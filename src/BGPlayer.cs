@@ -10,6 +10,8 @@ namespace LorvaRia {
         private static Bgm currentBG;
         private static bool onFade = false;
         private static float timeLeft = 0f;
+        // Every track plays at this volume, and a fade starts from it
+        private const float volume = 0.5f;
 		public static EventHandler FinishedPlaying;
 		/// <summary>
 		/// Any current track is stopped and disposed first, and each new track starts at volume
@@ -24,7 +26,7 @@ namespace LorvaRia {
 				playingBG.LoopStart = 0f;
 				playingBG.LoopEnd = playingBG.Duration;
 			}else playingBG.Loop = false;
-			playingBG.Volume = 0.5f;
+			playingBG.Volume = volume;
 			playingBG.Play();
             onFade = false;
 		}
@@ -43,7 +45,7 @@ namespace LorvaRia {
         }
         /// <summary>
         /// Call once per frame with elapsed seconds; FadeOut lowers the volume linearly from the
-        /// 0.5 that Play sets to 0 over one second, then stops.
+        /// volume that Play sets to 0 over one second, then stops.
         /// </summary>
         internal static void Update(float Time) {
             if (playingBG == null) return;
@@ -59,7 +61,7 @@ namespace LorvaRia {
                 timeLeft = 0f;
                 onFade = false;
                 Stop();
-            } else playingBG.Volume = timeLeft * 0.5f;
+            } else playingBG.Volume = timeLeft * volume;
         }
 	}
 }

@@ -43,12 +43,10 @@ namespace LorvaRia {
             Vector3 direction = Target - Position;
             float dir_len = direction.Length();
             direction = direction.Normalize();
-            // This flattens the direction onto the XZ plane and turns it a quarter turn, so the
-            // X-axis move goes sideways; the Y-axis move goes along the flattened direction.
-            Vector3 normalized = new Vector3(-direction.Z, 0f, direction.X);
-            Vector3 normalized2;
-            Vector3 up = Vector3.UnitY;
-            Vector3.Cross(ref up, ref normalized, out normalized2);
+            // The X-axis move goes sideways, along the right vector on the XZ plane; the Y-axis
+            // move goes along the direction flattened onto that plane.
+            Vector3 normalized = Vector3.Cross(direction, Vector3.UnitY);
+            Vector3 normalized2 = Vector3.Cross(Vector3.UnitY, normalized);
             Position.X += (normalized.X * delta.X * dir_len);
             Position.Z += (normalized.Z * delta.X * dir_len);
             Target.X += (normalized.X * delta.X * dir_len);
