@@ -42,8 +42,7 @@ namespace LorvaRia {
         /// </summary>
         public static Dictionary<char, CharFont> GetFont(string ArchivoFuente) {
             if(!fonts.ContainsKey(ArchivoFuente))PreloadFont(ArchivoFuente);
-            var ff=fonts[ArchivoFuente];
-            return ff;
+            return fonts[ArchivoFuente];
         }
         public static void ClearFonts() {
             fonts.Clear();

@@ -53,10 +53,10 @@ namespace LorvaRia
 				try {
 					var f = new System.IO.BinaryReader(System.IO.File.OpenRead(SaveGamePath + SaveGameFile));
 					try {
-						enableBloom = (bool)f.ReadBoolean();
-						enableAudio = (bool)f.ReadBoolean();
-						score = (int)f.ReadInt32();
-						tutorialFinished = (bool)f.ReadBoolean();
+						enableBloom = f.ReadBoolean();
+						enableAudio = f.ReadBoolean();
+						score = f.ReadInt32();
+						tutorialFinished = f.ReadBoolean();
 					} catch {} // Archivo corrupto, sobreescribir
 					
 					f.Close();

@@ -70,7 +70,7 @@ namespace LorvaRia
 		public override float Interpolate (float A, float B, float Amount)
 		{
 			// Half-cosine easing: 0.5 maps to 0.5, with zero slope at both ends.
-			float i = (float)(1.00 - Math.Cos((double)Amount * Math.PI)) / 2.00f;
+			float i = (float)(1.00 - Math.Cos(Amount * Math.PI)) / 2.00f;
             return (A == 0.00f && B == 1.00f) ? i : A * (1.00f - i) + B * i;
 		}
 	}

@@ -486,7 +486,7 @@ namespace LorvaRia {
 				
 					// Detener el movimiento y reposicionar al alien
 					if ( Test1 || Test2 || Test3 ) {
-						var cel = (MapCell)null;
+						MapCell cel = null;
 						var killed = false;
 						var thighP = float.MaxValue;
 						if (Test1) {
@@ -588,8 +588,6 @@ namespace LorvaRia {
 					ob.Sprite.X += ob.Velocidad;
 					if (ob.Sprite.X < -ob.Sprite.Width) {
 						objetosFondo.Remove(ob);
-						objc--;
-						objc++;
 						continue;
 					}
 				}

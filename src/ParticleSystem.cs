@@ -97,10 +97,6 @@ namespace LorvaRia
 			pointsShader = ShaderFactory.GetShader("/Application/Content/Shaders/PointShader.cgx", "/Application/Content/Shaders/PointShader.cgx");
 			pointsParameters = new ShaderParameters(pointsShader);
 
-			var n = pointsShader.prog.GetAttributeName(0);
-			n = pointsShader.prog.GetAttributeName(1);
-			n = pointsShader.prog.GetAttributeName(2);
-
 			pointsShader.prog.SetAttributeStream(positionAttributeIndex, positionStreamIndex);
 			pointsShader.prog.SetAttributeStream(colorAttributeIndex, colorStreamIndex);
 			pointsShader.prog.SetAttributeStream(sizeAttributeIndex, sizeStreamIndex);
@@ -126,7 +122,6 @@ namespace LorvaRia
 
 			if (!Freezed)
 			{
-				int newly = 0;
 				if (totalParticles != -1)
 				{
 					if (particles.Count == 0 && generatedParticles >= totalParticles)
@@ -161,7 +156,6 @@ namespace LorvaRia
 					p.InitialLife = p.LifeLeft;
 
 					particles.Add(p);
-					newly++;
 				}
 
 				particlesToRender = 0;

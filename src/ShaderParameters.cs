@@ -113,7 +113,7 @@ namespace LorvaRia
 		/// </summary>
 		public ShaderParameter<T>	Cast<T>()
 		{
-			return (ShaderParameter<T>)(object)this;
+			return (ShaderParameter<T>)this;
 		}
 	}
 	

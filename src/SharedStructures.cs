@@ -51,7 +51,6 @@ namespace LorvaRia {
         public static void ProjectPointOnLine(ref Ray Ray, ref Vector3 Point, out Vector3 Result) {
             Result = (Point - Ray.Point).ProjectOnNormal(ref Ray.Normal);
             Vector3.Add(ref Ray.Point, ref Result, out Result);
-            return;
         }
         public float LineDistance(Vector3 Point) {
             Vector3 onLine = ProjectPointOnLine(Point);

@@ -141,16 +141,13 @@ namespace LorvaRia
 			// character must exist in the font or the lookup throws.
 			if (this.font == null) return;
 			float Alto = 0, ancho = 0;
-			char actual;
 
 			foreach (char c in this.text)
 			{
-				actual = c;
-
 				// Height is taken from the last character, not the tallest, so all glyphs are
 				// assumed equal in height.
-				Alto = this.font[actual].Height;
-				ancho += this.font[actual].Width;
+				Alto = this.font[c].Height;
+				ancho += this.font[c].Width;
 			}
 
 			// Example: target width 200 over glyph widths summing 50 gives textScale 4. Empty text
@@ -168,16 +165,13 @@ namespace LorvaRia
 			if (this.font == null) return;
 
 			float Altomax = 0, ancho = 0;
-			char actual;
 
 			foreach (char c in this.text)
 			{
-				actual = c;
-
 				// Last glyph height is used as the reference. Example: Alto 32 with glyph height
 				// 16 gives textScale 2.
-				Altomax = this.font[actual].Height;
-				ancho += this.font[actual].Width;
+				Altomax = this.font[c].Height;
+				ancho += this.font[c].Width;
 			}
 
 			// Empty text leaves Altomax 0 and keeps the scale it had.
@@ -194,14 +188,11 @@ namespace LorvaRia
 			if (this.font == null || this.text == null) return;
 
 			float Alto = 0, ancho = 0;
-			char actual;
 
 			foreach (char c in this.text)
 			{
-				actual = c;
-
-				Alto = this.font[actual].Height;
-				ancho += this.font[actual].Width;
+				Alto = this.font[c].Height;
+				ancho += this.font[c].Width;
 			}
 
 			this.textHeight = this.textScale * Alto;
@@ -223,7 +214,6 @@ namespace LorvaRia
 			List<Vector2> uv = new List<Vector2>();
 
 			float left = 0;
-			char actual;
 
 			CharFont obj;
 
@@ -233,8 +223,7 @@ namespace LorvaRia
 
 			foreach (char c in this.text)
 			{
-				actual = c;
-				obj = this.font[actual];
+				obj = this.font[c];
 
 				v1 = new Vector2() { X = left * this.textScale, Y = 0 };
 				v2 = new Vector2() { X = (left + obj.Width) * this.textScale, Y = 0 };
@@ -302,8 +291,8 @@ namespace LorvaRia
 
 			// Sprite size starts as the texture size in pixels, so one world unit maps to one
 			// texel until Width or Height are changed.
-			Height = (float)this.texture.texHeight;
-			Width = (float)this.texture.texWidth;
+			Height = this.texture.texHeight;
+			Width = this.texture.texWidth;
 		}
 
 		/// <summary>
@@ -314,8 +303,8 @@ namespace LorvaRia
 		{
 			this.texture = Texture;
 
-			this.Height = (float)this.texture.texHeight;
-			this.Width = (float)this.texture.texWidth;
+			this.Height = this.texture.texHeight;
+			this.Width = this.texture.texWidth;
 		}
 	}
 }

@@ -126,8 +126,6 @@ namespace LorvaRia {
             else FreeRotation.Normalize();
             useFreeRotation = true;
             rotationUpdated = true;
-            useFreeRotation = true;
-            rotationUpdated = true;
         }
         /// <summary>
         /// Axis is given in camera space: it goes through the inverse view matrix to world space,
