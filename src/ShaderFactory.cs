@@ -28,8 +28,8 @@ namespace LorvaRia
 		{
 			// Disposing makes shaders already handed out unusable; callers must not keep them past
 			// Clear.
-			foreach ( Shader textureToDispose in loadedShaders.Values )
-			    textureToDispose.Dispose();
+			foreach ( Shader shaderToDispose in loadedShaders.Values )
+			    shaderToDispose.Dispose();
 			
 			loadedShaders.Clear();
 		}

@@ -58,10 +58,10 @@ namespace LorvaRia {
             // After moving, the target is clamped into the limits, and the position moves by the
             // same offset to keep the view direction.
             if (Limits != null) {
-                float negXoffset = Target.X < Limits.XMin ? Limits.XMin - Target.X : Target.X > Limits.XMax ? Limits.XMax - Target.X : 0f;
+                float xOffset = Target.X < Limits.XMin ? Limits.XMin - Target.X : Target.X > Limits.XMax ? Limits.XMax - Target.X : 0f;
                 float zOffset = Target.Z < Limits.ZMin ? Limits.ZMin - Target.Z : Target.Z > Limits.ZMax ? Limits.ZMax - Target.Z : 0f;
-                Target.X += negXoffset;
-                Position.X += negXoffset;
+                Target.X += xOffset;
+                Position.X += xOffset;
                 Target.Z += zOffset;
                 Position.Z += zOffset;
             }
@@ -100,27 +100,21 @@ namespace LorvaRia {
 		public void ComputePickingRay(float X, float Y, out Ray Ray) {
             X = (2.0f * X) / ViewportBounds.X - 1.0f;
             Y = 1.0f - (2.0f * Y) / ViewportBounds.Y;
-			Vector3 vec = new Vector3();
-			Vector3 vec2 = new Vector3();
-			Vector3 vec3 = new Vector3();
-			Vector3 vec4 = new Vector3();
-			Vector3 vec5 = new Vector3();
-			vec = this.Target - this.Position;
-            vec = vec.Normalize();
-            vec5 = Vector3.Cross(vec, Vector3.UnitY);
-            vec5 = vec5.Normalize();
-            vec4 = Vector3.Cross(vec5, vec);
-            vec4 = vec4.Normalize();
+			Vector3 front = this.Target - this.Position;
+            front = front.Normalize();
+            Vector3 right = Vector3.Cross(front, Vector3.UnitY);
+            right = right.Normalize();
+            Vector3 up = Vector3.Cross(right, front);
+            up = up.Normalize();
             // The near plane's half height is tan(fov/2)*near; with fov 0.3927 and near 1 that is
             // about 0.199.
             float hNear = (float)Math.Tan(CameraFrustum.fov / 2f) * CameraFrustum.nearDist;
             float wNear = hNear * CameraFrustum.ratio;
-			vec4 = vec4 * hNear;
-			vec5 = vec5 * wNear;
-			vec3 = (((this.Position + (vec * CameraFrustum.nearDist)) + (vec5 * X)) + (vec4 * Y));
-            vec2 = vec3 - this.Position;
-            Ray = new Ray(ref vec3, ref vec2, false);
-            return;
+			up = up * hNear;
+			right = right * wNear;
+			Vector3 nearPoint = (((this.Position + (front * CameraFrustum.nearDist)) + (right * X)) + (up * Y));
+            Vector3 direction = nearPoint - this.Position;
+            Ray = new Ray(ref nearPoint, ref direction, false);
 		}
         /// <summary>
         /// The returned Z is the clip-space W, which is the view depth, not a normalized depth.
