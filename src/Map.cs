@@ -436,8 +436,8 @@ namespace LorvaRia {
 					// The map scrolls 5 px per frame; after 70 px, one full cell, the offset is
 					// rebased and a new column shifted in, so the offset stays in -70..0.
 					currentOffset -= new Vector2(5,0);
-					if (currentOffset.X < -70) {
-						currentOffset += new Vector2(70, 0);
+					if (currentOffset.X < -CellSize) {
+						currentOffset += new Vector2(CellSize, 0);
 						NewColumn();
 					}
 					
