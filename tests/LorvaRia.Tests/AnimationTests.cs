@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E15: story boards, composites, custom animations, the typed animations and easing.</summary>
+	/// <summary>Story boards, composites, custom animations, the typed animations and easing.</summary>
 	public class AnimationTests
 	{
 		[Fact]

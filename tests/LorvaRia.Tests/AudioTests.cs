@@ -10,7 +10,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E18: music and sound effects, as the stand-in's audio lines show them.</summary>
+	/// <summary>Music and sound effects, as the stand-in's audio lines show them.</summary>
 	public class AudioTests
 	{
 		const string Track = "/Application/Content/Music/foheny.mp3";

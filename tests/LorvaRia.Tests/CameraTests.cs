@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E12: the camera's moves, its picking ray, screen mapping and frustum.</summary>
+	/// <summary>The camera's moves, its picking ray, screen mapping and frustum.</summary>
 	public class CameraTests
 	{
 		[Fact]

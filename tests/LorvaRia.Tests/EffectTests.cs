@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E9 post effects, E10 overlay, E11 particles.</summary>
+	/// <summary>Post effects, the overlay and particles.</summary>
 	public class EffectTests
 	{
 		const string Touch = "/Application/Content/Textures/touch.png";

@@ -9,7 +9,7 @@ using Xunit;
 namespace LorvaRia.Tests
 {
 	/// <summary>
-	/// G1-G6, G8: the game from AppMain, fed through the standard-input panel. On the intro the
+	/// The game from AppMain, fed through the standard-input panel. On the intro the
 	/// settings icon is at (480, 347); in settings the audio icon at (480, 300), the video icon
 	/// at (480, 420).
 	/// </summary>

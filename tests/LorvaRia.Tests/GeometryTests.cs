@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E16: triangles, boxes, spheres, rays and planes; the helpers in Extensions.</summary>
+	/// <summary>Triangles, boxes, spheres, rays and planes; the helpers in Extensions.</summary>
 	public class GeometryTests
 	{
 		static Ray RayAt(float X, float Y, float Z, float NX, float NY, float NZ)

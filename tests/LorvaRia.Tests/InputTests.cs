@@ -7,7 +7,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E17: touches and pad buttons from the stand-in's standard-input panel.</summary>
+	/// <summary>Touches and pad buttons from the stand-in's standard-input panel.</summary>
 	public class InputTests
 	{
 		List<string> events = new List<string>();

@@ -10,7 +10,7 @@ using Xunit;
 namespace LorvaRia.Tests
 {
 	/// <summary>
-	/// The run's rules (G5), on a run map driven frame by frame over terrain laid by the test:
+	/// The run's rules, on a run map driven frame by frame over terrain laid by the test:
 	/// ground from row 6 down and, where given, a half cell on row 5 under the alien.
 	/// </summary>
 	public class MapTests

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E6 lit meshes, E7 light maps, E8 planar shadows and E13 picking, on MeshFactory's quads.</summary>
+	/// <summary>Lit meshes, light maps, planar shadows and picking, on MeshFactory's quads.</summary>
 	public class MeshTests
 	{
 		const string Touch = "/Application/Content/Textures/touch.png";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>G7: the settings, best score and tutorial state in the save file.</summary>
+	/// <summary>The settings, best score and tutorial state in the save file.</summary>
 	public class PersistenceTests
 	{
 		[Fact]

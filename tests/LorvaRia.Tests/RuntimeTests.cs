@@ -7,7 +7,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E19 and E20: the invoker and the random numbers.</summary>
+	/// <summary>The invoker and the random numbers.</summary>
 	public class RuntimeTests
 	{
 		[Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E1 sprite batches, E2 tile sheets, E3 bitmap text.</summary>
+	/// <summary>Sprite batches, tile sheets and bitmap text.</summary>
 	public class SpriteTests
 	{
 		const string Touch = "/Application/Content/Textures/touch.png";

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E4 textures and E5 shaders.</summary>
+	/// <summary>Textures and shaders.</summary>
 	public class TextureShaderTests
 	{
 		const string Touch = "/Application/Content/Textures/touch.png";

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LorvaRia.Tests
 {
-	/// <summary>E14: World from position, rotation and scale; quaternions; a parent.</summary>
+	/// <summary>World from position, rotation and scale; quaternions; a parent.</summary>
 	public class TransformTests
 	{
 		[Fact]
