@@ -45,16 +45,16 @@ namespace LorvaRia {
             direction = direction.Normalize();
             // The X-axis move goes sideways, along the right vector on the XZ plane; the Y-axis
             // move goes along the direction flattened onto that plane.
-            Vector3 normalized = Vector3.Cross(direction, Vector3.UnitY);
-            Vector3 normalized2 = Vector3.Cross(Vector3.UnitY, normalized);
-            Position.X += (normalized.X * delta.X * dir_len);
-            Position.Z += (normalized.Z * delta.X * dir_len);
-            Target.X += (normalized.X * delta.X * dir_len);
-            Target.Z += (normalized.Z * delta.X * dir_len);
-            Position.X += (normalized2.X * delta.Y * dir_len);
-            Position.Z += (normalized2.Z * delta.Y * dir_len);
-            Target.X += (normalized2.X * delta.Y * dir_len);
-            Target.Z += (normalized2.Z * delta.Y * dir_len);
+            Vector3 right = Vector3.Cross(direction, Vector3.UnitY);
+            Vector3 forward = Vector3.Cross(Vector3.UnitY, right);
+            Position.X += (right.X * delta.X * dir_len);
+            Position.Z += (right.Z * delta.X * dir_len);
+            Target.X += (right.X * delta.X * dir_len);
+            Target.Z += (right.Z * delta.X * dir_len);
+            Position.X += (forward.X * delta.Y * dir_len);
+            Position.Z += (forward.Z * delta.Y * dir_len);
+            Target.X += (forward.X * delta.Y * dir_len);
+            Target.Z += (forward.Z * delta.Y * dir_len);
             // After moving, the target is clamped into the limits, and the position moves by the
             // same offset to keep the view direction.
             if (Limits != null) {
