@@ -32,6 +32,7 @@ namespace LorvaRia.Tests
 		[Fact]
 		public void ShortFileKeepsDefaultsForFieldsNotRead()
 		{
+			Directory.CreateDirectory(GameStatus.SaveGamePath);
 			File.WriteAllBytes(GameStatus.SaveGamePath + GameStatus.SaveGameFile, new byte[] { 0, 0 });
 			var read = new GameStatus();
 			GameStatus.Current.Save();
@@ -45,7 +46,8 @@ namespace LorvaRia.Tests
 		[Fact]
 		public void MissingFileGivesDefaultsAndFirstSaveCreatesIt()
 		{
-			Directory.Delete(GameStatus.SaveGamePath, true);
+			if (Directory.Exists(GameStatus.SaveGamePath))
+				Directory.Delete(GameStatus.SaveGamePath, true);
 			var fresh = new GameStatus();
 			Assert.True(fresh.EnableBloom);
 			Assert.True(fresh.EnableAudio);
